@@ -179,6 +179,7 @@ public class GameStateManager : MonoBehaviour
     /// </summary>
     public void PauseGame()
     {
+        if (GameManager.Instance != null) GameManager.Instance.PauseGame();
     }
 
     /// <summary>
@@ -186,6 +187,7 @@ public class GameStateManager : MonoBehaviour
     /// </summary>
     public void ResumeGame()
     {
+        if (GameManager.Instance != null) GameManager.Instance.ResumeGame();
     }
 
     /// <summary>
@@ -193,6 +195,7 @@ public class GameStateManager : MonoBehaviour
     /// </summary>
     public void RestartGame()
     {
+        if (GameManager.Instance != null) GameManager.Instance.ResetCurrentLevel();
     }
 
     /// <summary>
@@ -200,6 +203,7 @@ public class GameStateManager : MonoBehaviour
     /// </summary>
     public void ReturnToMainMenu()
     {
+        if (GameManager.Instance != null) GameManager.Instance.LoadMainMenu();
     }
 
     /// <summary>
@@ -207,5 +211,6 @@ public class GameStateManager : MonoBehaviour
     /// </summary>
     public void TogglePause()
     {
+        if (GameManager.Instance != null) GameManager.Instance.TogglePause();
     }
 }

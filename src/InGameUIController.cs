@@ -370,6 +370,11 @@ public class InGameUIController : MonoBehaviour
             scoreText.text = isChinese ? $"分数: {GameManager.Instance.PlayerScore}" : $"Score: {GameManager.Instance.PlayerScore}";
         }
 
+        if (livesText != null)
+        {
+            livesText.text = isChinese ? $"生命: {GameManager.Instance.PlayerLives}" : $"Lives: {GameManager.Instance.PlayerLives}";
+        }
+
         if (levelText != null)
         {
             levelText.text = isChinese ? $"关卡: {GameManager.Instance.CurrentLevel}" : $"Level: {GameManager.Instance.CurrentLevel}";

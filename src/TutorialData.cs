@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using zFrame.Event;
 
@@ -37,4 +39,33 @@ public enum TutorialDisplayType
     Tooltip,          // 工具提示
     FullScreenOverlay, // 全屏遮罩
     ControlGuide       // 控制指南
+}
+
+/// <summary>
+/// 教程数据
+/// A tutorial asset; triggerZoneName names the scene object that gets the trigger component
+/// (OnCollisionEnter / OnInteraction), since an asset cannot reference a scene object.
+/// </summary>
+public class TutorialData : ScriptableObject
+{
+    public string tutorialId;
+    public string tutorialName;
+    public TutorialTriggerType triggerType;
+    public string triggerZoneName;
+    public List<TutorialStep> steps = new List<TutorialStep>();
+}
+
+/// <summary>
+/// 教程步骤
+/// </summary>
+[Serializable]
+public class TutorialStep
+{
+    public LocalizedText description = new LocalizedText();
+
+    public void SetDescription(string chinese, string english)
+    {
+        description.chinese = chinese;
+        description.english = english;
+    }
 }
