@@ -166,7 +166,8 @@ namespace UnityEngine.EventSystems
     /// Each Enter/Exit/Down/Up/Click/Select/Deselect call delivers the event to every component of
     /// go that implements the handler interface, in component order, and returns whether any did.
     /// As in Unity: nothing is delivered if go is null, destroyed or not active in the hierarchy;
-    /// Behaviours that are not enabled are skipped; the handler list is taken before the first call.
+    /// Behaviours that are not enabled are skipped; the handler list is taken before the first call;
+    /// an exception from a handler is logged (Engine.LogException) and the remaining handlers still run.
     /// Events go to go itself only (no bubbling to parents): target the object that has the handler.
     /// </summary>
     internal static class UIEvents
@@ -259,7 +260,12 @@ namespace UnityEngine.EventSystems
                 if (!ReferenceEquals(b, null) && !b.isActiveAndEnabled) continue;
                 handlers.Add(h);
             }
-            foreach (var h in handlers) call(h);
+            foreach (var h in handlers)
+            {
+                // As Unity: a handler's exception is logged and the other handlers still run.
+                try { call(h); }
+                catch (Exception e) { Engine.LogException(e); }
+            }
             return handlers.Count > 0;
         }
     }
