@@ -248,7 +248,7 @@ public static class MoleScenes
         Host.SetHuman(animator, true);
         Host.AddClipEvent(animator, "Attack", 0.1f, "OnAttackAnimationStart");
         Host.AddClipEvent(animator, "Attack", 1.5f, "OnAttackAnimationEnd");
-        Host.AddClipEvent(animator, "Surprised", 2f, "OnSurprisedAnimationEnd");
+        Host.AddClipEvent(animator, "Surprised", 2.1f, "OnSurprisedAnimationEnd");
         Host.AddClipEvent(animator, "Disappointed", 2f, "OnDisappointedAnimationEnd");
         enemy.AddComponent<EnemyAI>()
             .Set("patrolPoints", new[] { pointA.transform, pointB.transform })
