@@ -301,6 +301,7 @@ public class InGameUIController : MonoBehaviour
     private void OnLanguageChanged(GameManager.Language language)
     {
         UpdateUIText();
+        UpdateHUD();
     }
 
     private void OnTutorialStarted(TutorialData tutorial)
