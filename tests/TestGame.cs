@@ -82,4 +82,18 @@ public static class TestGame
 
     /// <summary>The screen pixel where a world point is seen by the main camera.</summary>
     public static Vector3 ScreenOf(Vector3 world) => Camera.main.WorldToScreenPoint(world);
+
+    /// <summary>
+    /// What each event of that type on the bus carries from now on, copied (the args go back to a pool after the call).
+    /// The listener removes itself once this run of the player is over, so it does not outlive its test.
+    /// </summary>
+    public static System.Collections.Generic.List<T> Listen<T>(zFrame.Event.GameEvent type, System.Func<zFrame.Event.BaseEventArgs, T> copy)
+    {
+        var got = new System.Collections.Generic.List<T>();
+        var run = GameStateManager.Instance;
+        System.Action<zFrame.Event.BaseEventArgs> listener = null;
+        listener = a => { if (run == null) zFrame.Event.EventManager.DelListener(type, listener); else got.Add(copy(a)); };
+        zFrame.Event.EventManager.AddListener(type, listener);
+        return got;
+    }
 }
