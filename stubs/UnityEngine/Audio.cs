@@ -47,7 +47,6 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public bool mute { get; set; }
 
         public bool isPlaying => _playing;
         public float time { get; private set; }

@@ -33,7 +33,6 @@ namespace UnityEngine
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && destroyed);
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().Name})";
-        public int GetInstanceID() => base.GetHashCode();
 
         public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
 
@@ -160,8 +159,6 @@ namespace UnityEngine
 
         public static GameObject FindGameObjectWithTag(string tag) => Engine.LiveObjects().FirstOrDefault(g => g.tag == tag);
 
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.tag == tag).ToArray();
-
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
@@ -242,14 +239,8 @@ namespace UnityEngine
             foreach (var co in Engine.coroutines.Where(c => c.owner == this && c.stack.Contains(routine))) co.done = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines.Where(c => c.owner == this)) co.done = true;
-        }
-
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
 
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
     }
 
     public class YieldInstruction { }
@@ -318,7 +309,7 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Vector3 _localPosition = Vector3.zero;
         private Quaternion _localRotation = Quaternion.identity;
@@ -329,7 +320,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
-        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -353,9 +343,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
@@ -393,9 +380,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
@@ -431,8 +415,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
     }
 
     public static class Time
@@ -527,7 +509,6 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int value) => Values[key] = value.ToString();
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue;
-        public static void DeleteKey(string key) => Values.Remove(key);
 
         public static void Save()
         {
@@ -937,8 +918,6 @@ namespace UnityEngine.SceneManagement
         internal static int pendingLoad = -1;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-        public static int sceneCountInBuildSettings => buildScenes.Count;
 
         public static Scene GetActiveScene() => active;
 

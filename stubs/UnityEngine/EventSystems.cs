@@ -16,19 +16,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        private readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        /// <summary>
-        /// The event system's selected object. With no EventSystem (null was passed) this is the
-        /// host's own selection, see UIEvents.SetSelected.
-        /// </summary>
-        public GameObject selectedObject
-        {
-            get { return UIEvents.GetSelected(m_EventSystem); }
-            set { UIEvents.SetSelected(m_EventSystem, value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -37,53 +25,12 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        /// <summary>Screen position of the pointer, in pixels.</summary>
-        public Vector2 position { get; set; }
         /// <summary>Which mouse button; Button only reacts to Left, the default.</summary>
         public InputButton button { get; set; } = InputButton.Left;
-        /// <summary>Object the pointer is over (set by the host).</summary>
-        public GameObject pointerEnter { get; set; }
-        /// <summary>Object that received the pointer down (set by the host).</summary>
-        public GameObject pointerPress { get; set; }
     }
 
-    /// <summary>
-    /// Scene component that owns the UI selection. current is the first live, active and enabled
-    /// EventSystem (creation order), or null when there is none.
-    /// </summary>
-    public class EventSystem : MonoBehaviour
-    {
-        internal GameObject m_CurrentSelected;
-
-        public static EventSystem current
-        {
-            get
-            {
-                foreach (var es in Engine.Live<EventSystem>())
-                    if (es.isActiveAndEnabled) return es;
-                return null;
-            }
-        }
-
-        public GameObject currentSelectedGameObject
-        {
-            get { return m_CurrentSelected != null ? m_CurrentSelected : null; }
-        }
-
-        /// <summary>
-        /// Like Unity: does nothing if go is already selected; otherwise sends OnDeselect to the
-        /// previously selected object, then selects go and sends it OnSelect (go may be null).
-        /// </summary>
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            UIEvents.SetSelected(this, selected, new BaseEventData(this));
-        }
-
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-        {
-            UIEvents.SetSelected(this, selected, pointer ?? new BaseEventData(this));
-        }
-    }
+    /// <summary>The scene's event system; the host delivers the events itself (UIEvents).</summary>
+    public class EventSystem : MonoBehaviour { }
 
     /// <summary>Unity's order (the numeric values are what a serialized eventID holds).</summary>
     public enum EventTriggerType
@@ -162,7 +109,7 @@ namespace UnityEngine.EventSystems
     }
 
     /// <summary>
-    /// Host side of the event system (Unity's ExecuteEvents.Execute plus the selection bookkeeping).
+    /// Host side of the event system (Unity's ExecuteEvents.Execute).
     /// Each Enter/Exit/Down/Up/Click/Select/Deselect call delivers the event to every component of
     /// go that implements the handler interface, in component order, and returns whether any did.
     /// As in Unity: nothing is delivered if go is null, destroyed or not active in the hierarchy;
@@ -172,9 +119,6 @@ namespace UnityEngine.EventSystems
     /// </summary>
     internal static class UIEvents
     {
-        // Selection used when there is no EventSystem in the scene.
-        private static GameObject s_FallbackSelected;
-
         internal static bool Enter(GameObject go, PointerEventData data) { return Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(data)); }
         internal static bool Exit(GameObject go, PointerEventData data) { return Execute<IPointerExitHandler>(go, h => h.OnPointerExit(data)); }
         internal static bool Down(GameObject go, PointerEventData data) { return Execute<IPointerDownHandler>(go, h => h.OnPointerDown(data)); }
@@ -182,71 +126,6 @@ namespace UnityEngine.EventSystems
         internal static bool Click(GameObject go, PointerEventData data) { return Execute<IPointerClickHandler>(go, h => h.OnPointerClick(data)); }
         internal static bool Select(GameObject go, BaseEventData data) { return Execute<ISelectHandler>(go, h => h.OnSelect(data)); }
         internal static bool Deselect(GameObject go, BaseEventData data) { return Execute<IDeselectHandler>(go, h => h.OnDeselect(data)); }
-
-        /// <summary>
-        /// Selects go through EventSystem.current (or the fallback selection when there is none):
-        /// if go is already selected nothing happens; otherwise the previous selection (if still
-        /// alive) gets OnDeselect, then go becomes selected and gets OnSelect. null just deselects.
-        /// Use this rather than Select/Deselect when the host wants Unity's click-to-select.
-        /// </summary>
-        internal static void SetSelected(GameObject go, BaseEventData data)
-        {
-            SetSelected(EventSystem.current, go, data);
-        }
-
-        /// <summary>Currently selected object (EventSystem.current's, or the fallback), or null.</summary>
-        internal static GameObject Selected { get { return GetSelected(EventSystem.current); } }
-
-        /// <summary>Forgets the fallback selection (e.g. when the host starts a fresh world).</summary>
-        internal static void ResetSelection() { s_FallbackSelected = null; }
-
-        /// <summary>
-        /// Whether the pointer can reach go: it is alive and active in the hierarchy, and no enabled
-        /// CanvasGroup on it or its parents (up to one with ignoreParentGroups) has blocksRaycasts
-        /// false. The host can use this to skip hidden prompts when picking a hover/click target.
-        /// </summary>
-        internal static bool Reachable(GameObject go)
-        {
-            if (go == null || !go.activeInHierarchy) return false;
-            for (Transform t = go.transform; t != null; t = t.parent)
-            {
-                bool stop = false;
-                foreach (var g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g == null || !g.enabled) continue;
-                    if (!g.blocksRaycasts) return false;
-                    if (g.ignoreParentGroups) stop = true;
-                }
-                if (stop) break;
-            }
-            return true;
-        }
-
-        internal static GameObject GetSelected(EventSystem es)
-        {
-            GameObject sel = es != null ? es.m_CurrentSelected : s_FallbackSelected;
-            return sel != null ? sel : null;   // a destroyed object reads as null
-        }
-
-        internal static void SetSelected(EventSystem es, GameObject go, BaseEventData data)
-        {
-            GameObject prev = es != null ? es.m_CurrentSelected : s_FallbackSelected;
-            if (ReferenceEquals(prev, go) || (prev == null && go == null))
-            {
-                // Same object (or still nothing): Unity does not resend OnSelect.
-                if (prev == null) Store(es, null);
-                return;
-            }
-            if (prev != null) Deselect(prev, data);
-            Store(es, go);
-            if (go != null) Select(go, data);
-        }
-
-        private static void Store(EventSystem es, GameObject go)
-        {
-            if (es != null) es.m_CurrentSelected = go;
-            else s_FallbackSelected = go;
-        }
 
         private static bool Execute<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler
         {

@@ -69,8 +69,6 @@ namespace UnityEngine
             return false;
         }
 
-        public int vertexCount => _vertices.Length;
-
         public Bounds bounds { get; set; }
 
         public void RecalculateBounds()
@@ -231,21 +229,6 @@ namespace UnityEngine
             {
                 sharedMaterial = value;
                 _owned[0] = value;
-            }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                var result = new Material[_shared.Length];
-                for (int i = 0; i < result.Length; i++) result[i] = Instance(i);
-                return result;
-            }
-            set
-            {
-                _shared = value != null ? (Material[])value.Clone() : new Material[0];
-                _owned = (Material[])_shared.Clone();
             }
         }
 

@@ -6,8 +6,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; } = 0f;
         public bool isStopped { get; set; }
         public bool updateRotation { get; set; } = true;

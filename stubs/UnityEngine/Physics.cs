@@ -56,15 +56,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
-        public Bounds bounds
-        {
-            get
-            {
-                WorldBox(out Vector3 min, out Vector3 max);
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
         /// <summary>World axis-aligned box enclosing the shape.</summary>
         internal abstract void WorldBox(out Vector3 min, out Vector3 max);
 

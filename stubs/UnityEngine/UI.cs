@@ -24,7 +24,6 @@ namespace UnityEngine
         }
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; } = false;
     }
 }
 
@@ -79,39 +78,20 @@ namespace UnityEngine.UI
     {
         [SerializeField] private bool m_Interactable = true;
 
-        /// <summary>
-        /// Turning it off while this object is selected clears the selection (the object gets
-        /// OnDeselect), as in Unity.
-        /// </summary>
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set
-            {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
-                if (!m_Interactable && ReferenceEquals(UIEvents.Selected, gameObject))
-                    UIEvents.SetSelected(null, new BaseEventData(EventSystem.current));
-            }
-        }
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
         /// <summary>
-        /// interactable, and no enabled CanvasGroup on this object or its parents (up to one
-        /// with ignoreParentGroups) has interactable false.
+        /// interactable, and no enabled CanvasGroup on this object or its parents has interactable false.
         /// </summary>
         public virtual bool IsInteractable()
         {
             if (!m_Interactable) return false;
             for (Transform t = transform; t != null; t = t.parent)
             {
-                bool stop = false;
                 foreach (var g in t.GetComponents<CanvasGroup>())
                 {
-                    if (g == null || !g.enabled) continue;
-                    if (!g.interactable) return false;
-                    if (g.ignoreParentGroups) stop = true;
+                    if (g != null && g.enabled && !g.interactable) return false;
                 }
-                if (stop) break;
             }
             return true;
         }
