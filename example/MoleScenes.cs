@@ -94,14 +94,13 @@ public static class MoleScenes
         Label("TitleText", title.transform, "鼠鼠挖洞");
         var titleAnimator = title.AddComponent<Animator>();
 
-        string[] buttonSounds = ButtonSounds;
         canvas.AddComponent<MainMenuUIController>()
-            .Set("startGameButton", Button("StartButton", canvas.transform, "开始游戏", "Start Game", buttonSounds))
-            .Set("quitGameButton", Button("QuitButton", canvas.transform, "退出游戏", "Quit Game", buttonSounds))
-            .Set("chineseButton", Button("ChineseButton", canvas.transform, "中文", "中文", buttonSounds))
-            .Set("englishButton", Button("EnglishButton", canvas.transform, "English", "English", buttonSounds))
+            .Set("startGameButton", Button("StartButton", canvas.transform, "开始游戏", "Start Game"))
+            .Set("quitGameButton", Button("QuitButton", canvas.transform, "退出游戏", "Quit Game"))
+            .Set("chineseButton", Button("ChineseButton", canvas.transform, "中文", "中文"))
+            .Set("englishButton", Button("EnglishButton", canvas.transform, "English", "English"))
             .Set("titleSwitchAnimator", titleAnimator)
-            .Set("buttonSFX", buttonSounds);
+            .Set("buttonSFX", ButtonSounds);
     }
 
     // ===== MainScene =====
@@ -154,21 +153,21 @@ public static class MoleScenes
         var pausePanel = UI("PausePanel", hud.transform);
         var victoryPanel = UI("VictoryPanel", hud.transform);
         var gameOverPanel = UI("GameOverPanel", hud.transform);
-        var retryButton = Button("RetryButton", gameOverPanel.transform, "重试", "Retry", null);
+        var retryButton = Button("RetryButton", gameOverPanel.transform, "重试", "Retry");
         hud.AddComponent<InGameUIController>()
             .Set("inGameMenuPanel", pausePanel)
             .Set("pausedText", Label("PausedText", pausePanel.transform, ""))
-            .Set("resumeButton", Button("ResumeButton", pausePanel.transform, "继续", "Resume", null))
-            .Set("quitToMenuButton", Button("QuitToMenuButton", pausePanel.transform, "返回主菜单", "Main Menu", null))
-            .Set("switchLanguageButton", Button("SwitchLanguageButton", pausePanel.transform, "English", "中文", null))
+            .Set("resumeButton", Button("ResumeButton", pausePanel.transform, "继续", "Resume"))
+            .Set("quitToMenuButton", Button("QuitToMenuButton", pausePanel.transform, "返回主菜单", "Main Menu"))
+            .Set("switchLanguageButton", Button("SwitchLanguageButton", pausePanel.transform, "English", "中文"))
             .Set("victoryPanel", victoryPanel)
             .Set("victoryMessageText", Label("VictoryMessage", victoryPanel.transform, ""))
-            .Set("victoryContinueButton", Button("ContinueButton", victoryPanel.transform, "继续", "Continue", null))
+            .Set("victoryContinueButton", Button("ContinueButton", victoryPanel.transform, "继续", "Continue"))
             .Set("gameOverPanel", gameOverPanel)
             .Set("gameOverText", Label("GameOverText", gameOverPanel.transform, ""))
             .Set("retryButton", retryButton)
             .Set("retryText", Label("RetryText", gameOverPanel.transform, ""))
-            .Set("gameOverQuitButton", Button("GameOverQuitButton", gameOverPanel.transform, "返回主菜单", "Main Menu", null))
+            .Set("gameOverQuitButton", Button("GameOverQuitButton", gameOverPanel.transform, "返回主菜单", "Main Menu"))
             .Set("scoreText", HudText("ScoreText", hud.transform))
             .Set("livesText", HudText("LivesText", hud.transform))
             .Set("levelText", HudText("LevelText", hud.transform));
@@ -184,7 +183,7 @@ public static class MoleScenes
         tutorialRoot.AddComponent<TutorialPopupUI>()
             .Set("panel", tutorialPanel)
             .Set("text", Label("TutorialText", tutorialPanel.transform, ""))
-            .Set("continueButton", Button("TutorialContinueButton", tutorialPanel.transform, "继续", "Continue", null));
+            .Set("continueButton", Button("TutorialContinueButton", tutorialPanel.transform, "继续", "Continue"));
 
         var failRetry = new GameObject("FailRetry");
         failRetry.AddComponent<FailRetryTutorialListener>().Set("failRetryTutorialData", TutorialById("FailRetry"));
@@ -364,15 +363,15 @@ public static class MoleScenes
 
     private static Text HudText(string name, Transform parent) => UI(name, parent).AddComponent<Text>();
 
-    /// <summary>An EnhancedButton (it brings its Button and Image) with a TMP label child.</summary>
-    private static Button Button(string name, Transform parent, string chinese, string english, string[] clickSounds)
+    /// <summary>An EnhancedButton (it brings its Button and Image) with a TMP label child and the button sounds.</summary>
+    private static Button Button(string name, Transform parent, string chinese, string english)
     {
         var go = UI(name, parent);
         Label(name + "Label", go.transform, "");
         go.AddComponent<EnhancedButton>()
             .Set("chineseText", chinese)
             .Set("englishText", english)
-            .Set("clickSoundNames", clickSounds ?? ButtonSounds);
+            .Set("clickSoundNames", ButtonSounds);
         return go.GetComponent<Button>();
     }
 }

@@ -52,7 +52,7 @@ namespace UnityEngine
             if (original is GameObject go) return (T)(Object)Engine.CloneHierarchy(go, position, rotation, out _);
             if (original is Component c)
             {
-                GameObject clone = Engine.CloneHierarchy(c.gameObject, position, rotation, out var map);
+                Engine.CloneHierarchy(c.gameObject, position, rotation, out var map);
                 return (T)map[c];
             }
             var copy = original.CloneForInstantiate();
@@ -108,15 +108,13 @@ namespace UnityEngine
             bool rect = components.Any(t => typeof(RectTransform).IsAssignableFrom(t));
             transform = rect ? new RectTransform() : new Transform();
             transform.Attach(this);
-            components_Add(transform);
+            this.components.Add(transform);
             Engine.Register(this);
             foreach (var type in components)
             {
                 if (!typeof(Transform).IsAssignableFrom(type)) AddComponent(type);
             }
         }
-
-        private void components_Add(Component c) => components.Add(c);
 
         public bool CompareTag(string tag) => this.tag == tag;
 
@@ -629,7 +627,7 @@ namespace UnityEngine
             }
         }
 
-        private static IEnumerable<GameObject> Hierarchy(GameObject root)
+        internal static IEnumerable<GameObject> Hierarchy(GameObject root)
         {
             yield return root;
             foreach (var child in root.transform.children.ToList())
