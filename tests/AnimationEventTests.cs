@@ -40,6 +40,13 @@ public class AnimationEventTests
         Assert.Equal("Cheer", Host.CurrentState(Mole));
         Host.Run(1f);
         Assert.Equal("Wave", Host.CurrentState(Sign));
+        Assert.Single(Host.Logs, l => l.Contains("Playing animation 'Celebrate' on AnimatedSign")); // added once, though registered twice
+
+        GameManager.Instance.TriggerFailRetryForTest(); // the reloaded sign takes the place of the unloaded one
+        Host.Run(0.1f);
+        while (GameStateManager.Instance.CurrentState == GameState.Tutorial) Click("TutorialContinueButton");
+        Assert.Single(Host.Logs, l => l.Contains("教程 'FailRetry' 完成"));
+        Assert.False(Logged("Animator not found"));
     }
 
     [Fact]

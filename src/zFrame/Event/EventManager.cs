@@ -25,6 +25,9 @@ namespace zFrame.Event
             return new T();
         }
 
+        /// <summary>
+        /// Adds a listener for the event type; one already listening for it is not added again.
+        /// </summary>
         public static void AddListener(Enum eventType, Action<BaseEventArgs> listener)
         {
             if (!_listeners.TryGetValue(eventType, out var list))
@@ -32,7 +35,10 @@ namespace zFrame.Event
                 list = new List<Action<BaseEventArgs>>();
                 _listeners[eventType] = list;
             }
-            list.Add(listener);
+            if (!list.Contains(listener))
+            {
+                list.Add(listener);
+            }
         }
 
         public static void DelListener(Enum eventType, Action<BaseEventArgs> listener)
