@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AudioClip and AudioSource (playback state and time, no sound output; every play is recorded for the host and tests).
+// Stand-in for the Unity engine: AudioClip and AudioSource (playback state and time, no sound output; every play is recorded for the host and tests, and logged).
 using System;
 using System.Collections.Generic;
 
@@ -49,6 +49,7 @@ namespace UnityEngine
         public float maxDistance { get; set; } = 500f;
 
         public bool isPlaying => _playing;
+        internal bool Paused => _paused;
         public float time { get; private set; }
 
         bool CanPlay()
@@ -64,7 +65,7 @@ namespace UnityEngine
             _playing = true;
             _paused = false;
             time = 0f;
-            Played.Add((this, clip, volume));
+            Record(clip, volume);
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
@@ -75,7 +76,14 @@ namespace UnityEngine
                 return;
             }
             if (!CanPlay()) return;
-            Played.Add((this, clip, volume * volumeScale));
+            Record(clip, volume * volumeScale);
+        }
+
+        /// <summary>Keeps the play for the host and tests, and writes it to the console as it starts.</summary>
+        void Record(AudioClip played, float playedVolume)
+        {
+            Played.Add((this, played, playedVolume));
+            Engine.Print("sound ", $"{played.name} on {name}, volume {playedVolume:F2}");
         }
 
         public void Stop()

@@ -253,7 +253,7 @@ namespace UnityEngine
         private static float Wrap360(double degrees)
         {
             float d = (float)(degrees % 360.0);
-            if (d < 0f) d += 360f;
+            if (d <= 0f) d += 360f; // -0 too
             if (d >= 360f) d -= 360f;
             return d;
         }
