@@ -31,7 +31,7 @@ public class AnimationReceiver : MonoBehaviour
     private void OnEnable()
     {
         // OnEnable runs before Start, so on the first enable this call and the one in Start both
-        // run.
+        // run; RegisterEvents removes the listeners first, so each is added once.
         RegisterEvents();
     }
     
@@ -47,6 +47,7 @@ public class AnimationReceiver : MonoBehaviour
         // If the manager's Awake has not run yet, nothing is registered here. Start tries once
         // more later.
         if (AnimationEventManager.Instance == null) return;
+        UnregisterEvents();
 
         // 监听教程完成事件
         if (listenToTutorialComplete)

@@ -66,8 +66,8 @@ public class AudioManager : MonoBehaviour
     void Awake()
     {
         // Only the first manager initializes and survives scene loads; later copies destroy
-        // themselves.
-        if (_instance == null)
+        // themselves. The getter may already have stored this manager before its Awake ran.
+        if (_instance == null || _instance == this)
         {
             _instance = this;
             DontDestroyOnLoad(gameObject);

@@ -608,9 +608,9 @@ public class EnemyAI : MonoBehaviour
         }
         
         Debug.Log("等待5秒未发现玩家，播放沮丧动画");
-        // The wait is chained with yield return so that trackingWaitCoroutine stays busy until
-        // Idle resumes. Stopping it stops only this outer routine, not the nested animation.
-        yield return StartCoroutine(PlayDisappointedAnimation());
+        // The animation runs nested inside this routine, so trackingWaitCoroutine stays busy until
+        // Idle resumes, and stopping it (a new sighting) stops the animation too.
+        yield return PlayDisappointedAnimation();
     }
     
     IEnumerator PlayDisappointedAnimation()

@@ -357,13 +357,12 @@ private void InitializeTutorialAnimationMap()
     /// </summary>
     public void RemoveTutorialAnimation(string tutorialId)
     {
-        // Before the map exists, the list is left untouched too, so Start's rebuild still loads
-        // this ID.
+        // The list is updated even before the map exists, so Start's rebuild does not load this ID.
         if (_tutorialAnimationMap != null)
         {
             _tutorialAnimationMap.Remove(tutorialId);
-            tutorialAnimations.RemoveAll(m => m.tutorialId == tutorialId);
         }
+        tutorialAnimations.RemoveAll(m => m.tutorialId == tutorialId);
     }
     
     /// <summary>

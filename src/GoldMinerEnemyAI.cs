@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Drives one hook through a state machine. Scanning swings a ray in the plane normal to
 /// scanPlaneNormal. Launching sends a hook out along the last scan direction. Retrieving or
-/// Attacking pulls it back to the anchor, and then scanning resumes.
+/// Attacking pulls it back to the anchor, and then scanning resumes (after a hit, once Idle has
+/// waited out the cooldown).
 /// </summary>
 public class GoldMinerEnemyAI : MonoBehaviour
 {
@@ -268,8 +269,8 @@ public class GoldMinerEnemyAI : MonoBehaviour
             case MinerAIState.Launching:
                 if (scanHook != null)
                 {
-                    // The scan hook is recreated on leaving Retrieving or Attacking for Scanning,
-                    // so only one hook is visible at a time.
+                    // The scan hook is recreated on leaving Retrieving for Scanning or Attacking
+                    // for Idle, so only one hook is visible at a time.
                     Destroy(scanHook);
                     scanHook = null;
                 }
@@ -306,7 +307,7 @@ public class GoldMinerEnemyAI : MonoBehaviour
             case MinerAIState.Attacking:
                 // The cooldown starts when the pull-back after a hit ends, not when the hit lands.
                 StartAttackCooldown();
-                if (currentState == MinerAIState.Scanning)
+                if (currentState == MinerAIState.Idle)
                 {
                     CreateScanHook();
                 }
@@ -470,7 +471,7 @@ public class GoldMinerEnemyAI : MonoBehaviour
 
     /// <summary>
     /// Same pull-back as Retrieving, entered after a hit. It differs only in the hit sound on entry
-    /// and the cooldown on exit.
+    /// and the cooldown on exit, which Idle waits out before scanning again.
     /// </summary>
     void UpdateAttackingState()
     {
@@ -487,7 +488,7 @@ public class GoldMinerEnemyAI : MonoBehaviour
         {
             Destroy(currentHook);
             currentHook = null;
-            SwitchState(MinerAIState.Scanning);
+            SwitchState(MinerAIState.Idle);
         }
     }
 

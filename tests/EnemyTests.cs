@@ -110,4 +110,21 @@ public class EnemyTests
         Host.Run(6f);
         Assert.Equal(0, Played("SFX_Sigh"));
     }
+
+    [Fact]
+    public void SeeingThePlayerAgainWhileSighingKeepsTheChase()
+    {
+        StartLevel();
+        Host.Run(1.5f);
+        Player.position = new Vector3(-48f, 0f, 0f);
+        Host.Run(2.2f);
+        Player.position = new Vector3(-65f, 0f, 0f);
+        Host.Run(8f);                                      // searched at -48, now sighing
+        Assert.Equal("Disappointed", Host.CurrentState(EnemyAnimator));
+        Player.position = new Vector3(-55f, 0f, 0f);
+        Host.Frame();
+        Assert.Equal(AIState.Attack, AI.currentState);
+        Host.Run(2.5f);                                    // past the sigh's end
+        Assert.Equal(AIState.Attack, AI.currentState);
+    }
 }

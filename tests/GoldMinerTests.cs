@@ -44,12 +44,14 @@ public class GoldMinerTests
         Assert.Equal(80f, Stamina);
         Assert.True(Field<bool>(Miner, "canAttack"));      // the cooldown waits for the pull-back
         Host.Run(1f);
-        Assert.Equal(MinerAIState.Scanning, Miner.currentState);
-        Assert.True(Find("ScanHook").activeSelf);
+        Assert.Equal(MinerAIState.Idle, Miner.currentState);        // pulled back: the cooldown holds off the next hook
+        Assert.False(Find("ScanHook").activeSelf);
         Assert.False(rope.gameObject.activeSelf);
         Assert.False(Field<bool>(Miner, "canAttack"));
         Host.Run(3f);
         Assert.True(Field<bool>(Miner, "canAttack"));
+        Assert.Equal(MinerAIState.Scanning, Miner.currentState);
+        Assert.True(Find("ScanHook").activeSelf);
     }
 
     [Fact]

@@ -153,6 +153,27 @@ public class SoundTests
         Assert.Equal(0.1f, Sfx(a).time, 2);
     }
 
+    /// <summary>A script whose Awake reads the manager, laid out (and so woken) before the manager.</summary>
+    private class EarlyReader : MonoBehaviour
+    {
+        void Awake() => _ = AudioManager.Instance;
+    }
+
+    [Fact]
+    public void AManagerFoundBeforeItsAwakeStillInitializesAndPlaysTheSong()
+    {
+        Host.Reset();
+        Host.Output = null;
+        Host.PlayerPrefsPath = PrefsPath;
+        MoleScenes.Register();
+        var menu = typeof(MoleScenes).GetMethod("BuildMainMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        Host.AddScene("EarlyMenu", () => { new GameObject("Reader").AddComponent<EarlyReader>(); menu.Invoke(null, null); });
+        Host.Boot("EarlyMenu");
+        Host.Frame();
+        Assert.Equal(("MoleSong", 0.8f), (Last.clip.name, Last.volume));
+        Assert.Equal(0, Audio.PlaySFX("SFX_Dig"));
+    }
+
     [Fact]
     public void OneManagerLastsAcrossScenesAndTheSongIsNotRestarted()
     {
