@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using zFrame.Event;
 
@@ -18,6 +19,9 @@ public class FailRetryTutorialListener : MonoBehaviour
     
     [Header("教程配置")]
     [SerializeField] private TutorialData failRetryTutorialData;
+
+    // 各第二步的原始描述；教程数据跨场景共享，监听器随场景重建，所以用静态表保存
+    private static readonly Dictionary<TutorialStep, LocalizedText> originalDescriptions = new Dictionary<TutorialStep, LocalizedText>();
     
     // 在启用时注册事件监听
     private void OnEnable()
@@ -75,26 +79,40 @@ public class FailRetryTutorialListener : MonoBehaviour
     private void AdjustTutorialBasedOnFailCount(int failCount)
     {
         // Runs before TriggerTutorial so the tutorial shows the rewritten text. It needs at least
-        // 3 failures and at least two steps.
-        if (failRetryTutorialData == null) return;
+        // two steps; from 3 failures on step 2 is rewritten, below 3 its original text is restored.
+        if (failRetryTutorialData == null || failRetryTutorialData.steps.Count < 2) return;
+
+        var secondStep = failRetryTutorialData.steps[1];
+        // 首次见到时记下原始描述，以便之后恢复
+        if (!originalDescriptions.TryGetValue(secondStep, out var original))
+        {
+            original = new LocalizedText { chinese = secondStep.description.chinese, english = secondStep.description.english };
+            originalDescriptions[secondStep] = original;
+        }
         
         // 如果失败超过2次，可以增强教程提示
-        if (failCount >= 3 && failRetryTutorialData.steps.Count >= 2)
+        if (failCount >= 3)
         {
             // 修改第二步的描述，更强调重试
-            var secondStep = failRetryTutorialData.steps[1];
-            
-            // 3 or 4 failures get the "third failure" hint; 5 or more get the strategy hint. The
+            // 3 or 4 failures get a hint naming that failure; 5 or more get the strategy hint. The
             // empty branch is not reached here, because failCount is already at least 3.
             string enhancedHint = failCount >= 5 
                 ? "\n\n你已经失败了很多次，要不要试试换个策略？" 
                 : failCount >= 3 
-                    ? "\n\n这是你第三次失败了，需要帮助吗？" 
+                    ? $"\n\n这是你第{(failCount == 3 ? "三" : "四")}次失败了，需要帮助吗？" 
                     : "";
+            // 英文序数后缀：1st、2nd、3rd、4th、11th、12th、13th、21st…
+            string suffix = failCount % 100 is 11 or 12 or 13 ? "th"
+                : (failCount % 10) switch { 1 => "st", 2 => "nd", 3 => "rd", _ => "th" };
             
             secondStep.SetDescription($"这是你第{failCount}次尝试了，再试一次吧！{enhancedHint}", 
                 // 对应英文版本
-                $"This is your {failCount}th attempt. Try again!{enhancedHint}");
+                $"This is your {failCount}{suffix} attempt. Try again!{enhancedHint}");
+        }
+        else
+        {
+            // 失败次数较少时恢复原始描述，避免显示上次改写的旧次数
+            secondStep.SetDescription(original.chinese, original.english);
         }
     }
     

@@ -48,6 +48,8 @@ public class GameManager : MonoBehaviour
     /// and starting, advancing, resetting, winning or going to the menu zeroes it.
     /// </summary>
     private int _consecutiveFails = 0;
+    // 等待中的失败重试协程，玩家离开时停止
+    private Coroutine _gameOverCoroutine;
 
     /// <summary>
     /// 静态实例
@@ -130,8 +132,8 @@ public class GameManager : MonoBehaviour
         if (GameStateManager.Instance != null)
         {
             GameStateManager.Instance.OnStateChanged += OnGameStateChanged;
-            GameStateManager.Instance.OnGameVictory += () => OnGameVictoryInternal();
-            GameStateManager.Instance.OnGameFailed += () => OnGameFailedInternal();
+            GameStateManager.Instance.OnGameVictory += OnGameVictoryInternal;
+            GameStateManager.Instance.OnGameFailed += OnGameFailedInternal;
         }
     }
 
@@ -141,10 +143,8 @@ public class GameManager : MonoBehaviour
         if (GameStateManager.Instance != null)
         {
             GameStateManager.Instance.OnStateChanged -= OnGameStateChanged;
-            // These lambdas are new delegate instances, so the -= lines do not remove the ones
-            // added in Initialize.
-            GameStateManager.Instance.OnGameVictory -= () => OnGameVictoryInternal();
-            GameStateManager.Instance.OnGameFailed -= () => OnGameFailedInternal();
+            GameStateManager.Instance.OnGameVictory -= OnGameVictoryInternal;
+            GameStateManager.Instance.OnGameFailed -= OnGameFailedInternal;
         }
         SceneManager.sceneLoaded -= OnSceneLoaded;
     }
@@ -293,8 +293,9 @@ public class GameManager : MonoBehaviour
         }
 
         // This coroutine runs on the persistent object, so it survives the reload it triggers;
-        // with the default retryWaitTime of 5 it fires 5 scaled seconds later.
-        StartCoroutine(GameOverWithDelay());
+        // with the default retryWaitTime of 5 it fires 5 scaled seconds later, unless ResetFailStates
+        // stops it first (main menu, new game, level reset).
+        _gameOverCoroutine = StartCoroutine(GameOverWithDelay());
     }
 
     /// <summary>
@@ -353,6 +354,7 @@ public class GameManager : MonoBehaviour
     {
         _isRetryingAfterFail = false;
         _consecutiveFails = 0;
+        if (_gameOverCoroutine != null) StopCoroutine(_gameOverCoroutine);
     }
 
     /// <summary>

@@ -137,7 +137,7 @@ public class MainMenuUIController : MonoBehaviour
     /// </summary>
     private void UpdateUIText()
     {
-        if(titleSwitchAnimator != null)
+        if(titleSwitchAnimator != null && GameManager.Instance != null)
         {
             // The state names must match states on layer 0. Start also calls this, so the title
             // matches the language at load.

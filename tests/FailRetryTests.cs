@@ -47,6 +47,7 @@ public class FailRetryTests
     public void RetryButtonResetsTheLevelAtOnceWithTheLevelStartTutorial()
     {
         StartLevel();
+        var retries = Listen(GameEvent.FailRetry, a => ((FailRetryEventArgs)a).ConsecutiveFails);
         GameManager.Instance.GameOver();
         Assert.True(Find("GameOverPanel").activeSelf);
         Click("RetryButton");
@@ -54,6 +55,16 @@ public class FailRetryTests
         Assert.False(Find("GameOverPanel").activeSelf);
         Assert.Equal(0, GameManager.Instance.GetConsecutiveFails());
         Assert.Equal("按住鼠标左键挖掘泥土", Text("TutorialText"));
+
+        // Leaving during the wait stops the pending retry: no second reload, no FailRetry.
+        var player = Find("Player");
+        Host.Run(5f);
+        Assert.Same(player, Find("Player"));
+        GameManager.Instance.GameOver();
+        Click("GameOverQuitButton");
+        Host.Run(5f);
+        Assert.Empty(retries);
+        Assert.Equal(("MainMenu", GameState.MainMenu), (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, GameStateManager.Instance.CurrentState));
     }
 
     [Fact]
@@ -109,6 +120,9 @@ public class FailRetryTests
         Assert.Equal("这是你第5次尝试了，再试一次吧！\n\n你已经失败了很多次，要不要试试换个策略？", StepTwoAfterFailures(5));
         GameManager.Instance.SwitchLanguage(GameManager.Language.English);
         Assert.StartsWith("This is your 5th attempt. Try again!", Text("TutorialText"));
+        GameManager.Instance.ResetCurrentLevel(); // a new streak: step 2 is back to its own text
+        Host.Run(0.1f);
+        Assert.Equal("Keep away from the enemies", StepTwoAfterFailures(1));
     }
 
     [Fact]
