@@ -16,6 +16,8 @@ public class FoodTests
     private static StaminaSystem Stamina => Find<StaminaSystem>("Player");
     private static Image Ring => Find<Image>("ProgressCircle");
     private static bool PromptShown(Interactable food) => Field<UIFollower>(food, "_uiFollower").IsVisible;
+    private static int LanguageHandlersOf(object o) =>
+        Field<System.Delegate>(GameManager.Instance, "OnLanguageChanged")?.GetInvocationList().Count(d => d.Target == o) ?? 0;
 
     /// <summary>Starts the level and walks right to x = 1.2, within the food's range of 2.</summary>
     private static void NearFood()
@@ -44,6 +46,8 @@ public class FoodTests
         Assert.False(Find("FoodLayer3").activeSelf);
         Assert.True(Find("FoodLayer2").activeSelf);
         Assert.True(PromptShown(Food));
+        Assert.False(Ring.gameObject.activeSelf);   // a finished meal ends the interaction
+        Assert.Null(Find<InteractionManager>("Player").GetCurrentInteractable());
 
         Host.KeyUp(KeyCode.E);
         GameManager.Instance.ToggleLanguage();
@@ -54,6 +58,8 @@ public class FoodTests
     public void TheLastServingDropsTheFoodAndDestroysItASecondLater()
     {
         NearFood();
+        var food = Food;
+        Assert.Equal(1, LanguageHandlersOf(food));
         Stamina.ReduceStamina(90f);
         for (int i = 0; i < 3; i++) Hold(KeyCode.E, 1.6f);
         Assert.Equal(70f, Stamina.CurrentStamina);
@@ -74,6 +80,22 @@ public class FoodTests
         Host.Run(0.2f);
         Assert.Null(Host.Find("Food"));
         Assert.Null(Host.Find("FoodPrompt(Clone)"));
+        Assert.Equal(0, LanguageHandlersOf(food));
+    }
+
+    [Fact]
+    public void ResetFoodAfterTheLastServingKeepsItAndOffersItAgain()
+    {
+        NearFood();
+        for (int i = 0; i < 3; i++) Hold(KeyCode.E, 1.6f);
+        Food.ResetFood();
+        Host.Run(1.2f);
+        Assert.Equal(3, Food.CurrentEdibleCount);
+        Assert.True(Find("FoodLayer3").activeSelf);
+        Assert.True(Food.GetComponent<Collider>().enabled);
+        Assert.True(PromptShown(Food));
+        Hold(KeyCode.E, 1.6f);
+        Assert.Equal(2, Food.CurrentEdibleCount);
     }
 
     [Fact]
@@ -162,6 +184,16 @@ public class FoodTests
         Assert.Equal(2, Food.CurrentEdibleCount);
         Assert.Equal(70f, Stamina.CurrentStamina);
         Host.KeyUp(KeyCode.D);
+        Host.KeyUp(KeyCode.E);
+
+        // The last serving ends while this manager shows the prompt: it is hidden.
+        Food.SetEdibleCount(1);
+        Host.Frame();
+        Host.KeyDown(KeyCode.E);
+        Host.Run(0.5f);
+        Assert.True(PromptShown(Food));
+        for (int i = 0; i < 120 && Food.CurrentEdibleCount > 0; i++) Host.Frame();
+        Assert.False(PromptShown(Food));
         Host.KeyUp(KeyCode.E);
     }
 

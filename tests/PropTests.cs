@@ -87,5 +87,12 @@ public class PropTests
         food.position = new Vector3(4f, 0.5f, 0f);
         Host.Run(1f);
         Near(new Vector3(2f, 2.5f, 0f), prompt.position);
+
+        // Shown by its caller in the frame it is made, before its Start ran, it shows.
+        var sign = new GameObject("Sign").AddComponent<Pseudo3DTerrain.UIFollower>();
+        sign.SetTarget(food, Vector3.up);
+        sign.SetVisibility(true);
+        Host.Frame();
+        Assert.Equal(1f, sign.GetComponent<CanvasGroup>().alpha);
     }
 }

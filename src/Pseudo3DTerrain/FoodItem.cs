@@ -57,6 +57,7 @@ namespace Pseudo3DTerrain
         private float _modelSwapTimer = 0f;
         private int _previousEdibleCount = 0; // 记录前一次可食用次数
         private GameObject _currentActiveModel; // 当前激活的模型
+        private Coroutine _destroyCoroutine; // 待执行的延迟销毁
         
         // 属性
         public float StaminaRestore => _staminaRestore;
@@ -356,7 +357,7 @@ namespace Pseudo3DTerrain
             }
             
             // 延迟销毁食物对象
-            StartCoroutine(DestroyAfterDelay(1f));
+            _destroyCoroutine = StartCoroutine(DestroyAfterDelay(1f));
         }
         
         /// <summary>
@@ -468,6 +469,13 @@ namespace Pseudo3DTerrain
         /// </summary>
         public void ResetFood()
         {
+            // 取消完全食用后待执行的延迟销毁
+            if (_destroyCoroutine != null)
+            {
+                StopCoroutine(_destroyCoroutine);
+                _destroyCoroutine = null;
+            }
+            
             // Setting the count to max redraws the models. If the count was already max, the
             // setter skips that, and models hidden by consumption stay hidden.
             CurrentEdibleCount = _maxEdibleCount;
@@ -485,6 +493,9 @@ namespace Pseudo3DTerrain
             
             // 激活对象
             gameObject.SetActive(true);
+            
+            // 重新注册到交互管理器（完全食用时已注销）
+            RegisterWithManager();
         }
         
         /// <summary>

@@ -89,8 +89,11 @@ namespace Pseudo3DTerrain
             // 设置初始提示文本
             UpdatePromptText();
             
-            // 订阅语言变更事件
-            SubscribeToLanguageEvents();
+            // 订阅语言变更事件（OnEnable已订阅时不再重复订阅）
+            if (!_isSubscribedToLanguageEvents)
+            {
+                SubscribeToLanguageEvents();
+            }
             
             // 注册到交互管理器
             RegisterWithManager();
@@ -350,7 +353,7 @@ namespace Pseudo3DTerrain
             }
             
             // 隐藏UI提示
-            _showUIPrompt = false;
+            ShowUIPrompt = false;
         }
         
         /// <summary>

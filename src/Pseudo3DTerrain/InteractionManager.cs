@@ -78,10 +78,10 @@ namespace Pseudo3DTerrain
                 _currentInteractable.UpdateInteraction(Time.deltaTime);
                 UpdateInteractionProgressUI();
                 
-                // Checked every frame while an interaction runs. Moving, running, leaving the
-                // ground or running out of stamina ends it at once, without waiting for the check
-                // interval.
-                if (!CanContinueInteraction())
+                // Checked every frame while an interaction runs. A completed interaction, moving,
+                // running, leaving the ground or running out of stamina ends it at once, without
+                // waiting for the check interval.
+                if (!IsAnyObjectBeingInteracted || !CanContinueInteraction())
                 {
                     CancelCurrentInteraction();
                 }

@@ -78,16 +78,16 @@ namespace Pseudo3DTerrain
             
             if (_canvasGroup != null)
             {
-                // The hidden state is forced even on an existing CanvasGroup. This matches
-                // _isVisible being false, so the first SetVisibility(true) is not skipped.
-                _canvasGroup.alpha = 0f;
-                _canvasGroup.interactable = false;
-                _canvasGroup.blocksRaycasts = false;
+                // The state in _isVisible is applied even on an existing CanvasGroup, so it starts
+                // hidden unless SetVisibility(true) was already called before Start.
+                _canvasGroup.alpha = _isVisible ? 1f : 0f;
+                _canvasGroup.interactable = _isVisible;
+                _canvasGroup.blocksRaycasts = _isVisible;
             }
             else
             {
-                // 如果没有CanvasGroup，直接设置为不可见
-                gameObject.SetActive(false);
+                // 如果没有CanvasGroup，直接设置激活状态
+                gameObject.SetActive(_isVisible);
             }
         }
         
