@@ -12,12 +12,12 @@ public class CameraTests
     static Transform Player => Find("Player").transform;
     static float Tilt => Vector3.Angle(Cam.forward, Vector3.back);
 
-    /// <summary>Runs frames with the pointer kept on the player, so the camera does not lean.</summary>
-    static void RunPointingAtPlayer(float seconds)
+    /// <summary>Runs frames with the pointer kept on the player (or off it by a world offset), so the camera does not lean.</summary>
+    static void RunPointingAtPlayer(float seconds, Vector3 off = default)
     {
         for (int i = 0; i < Mathf.RoundToInt(seconds / Host.Step); i++)
         {
-            var p = ScreenOf(Player.position);
+            var p = Find<Camera>("Main Camera").WorldToScreenPoint(Player.position + off);
             Host.MouseMove(p.x, p.y);
             Host.Frame();
         }
@@ -87,7 +87,21 @@ public class CameraTests
         {
             MoveTo(x);
             Assert.Equal(54f, Cam.position.x, 2);           // held at the zone's fixed x
+            Assert.Equal(10f, Cam.position.z, 2);           // at the camera's depth, as outside a zone
         }
+        RunPointingAtPlayer(2f, Vector3.up * 2f);
+        Assert.Equal(1f, Cam.position.y, 2);                // the free y leans half the way to the cursor, once
+        Assert.Equal(10f, Cam.position.z, 2);
+    }
+
+    [Fact]
+    public void LeansWithACameraNotTaggedMain()
+    {
+        StartLevel();
+        Find("Main Camera").tag = "Untagged";
+        RunPointingAtPlayer(2f, Vector3.right);
+        Assert.Equal(0.5f, Cam.position.x, 2);
+        Assert.False(Logged("NullReferenceException"));
     }
 
     [Fact]

@@ -109,9 +109,10 @@ public class DiggingTests
         Point(Spot, 1f);
         Assert.InRange(Ring.fillAmount, 0.6f, 0.7f);
 
-        Point(new Vector3(0f, -4f, 0f), 0.2f);
+        // Above the player: the target, kept within reach, moves to (0, 1), and its count starts from zero.
+        Point(new Vector3(0f, 4f, 0f), Host.Step);
         Assert.True(Ring.gameObject.activeSelf);
-        Assert.Equal(0f, Ring.fillAmount);
+        Assert.Equal(Host.Step / 1.5f, Ring.fillAmount, 3);
 
         // Back on the spot the count starts again from zero: one more second is not enough to dig.
         Point(Spot, 1f);
@@ -119,6 +120,14 @@ public class DiggingTests
         Point(Spot, 0.6f);
         Assert.Equal(1, DigSounds);
         Assert.Equal(0.7f, Grid[20, 11], 3);
+
+        // Clicked with the pointer 4 units below, past twice the reach: the dig is at the reach limit, (0, -1).
+        Host.MouseButton(0, false);
+        Point(Spot, Host.Step);
+        Host.MouseButton(0, true);
+        Point(new Vector3(0f, -4f, 0f), 1.6f);
+        Assert.Equal(2, DigSounds);
+        Assert.Equal(0.4f, Grid[20, 10], 3);
     }
 
     [Fact]
@@ -147,6 +156,17 @@ public class DiggingTests
         StartLevel();
         var terrain = Terrain;
         var fresh = Vertices;
+        // Each cell's UVs are its share of the 0..1 span, so they follow the vertices with no overlap or gap.
+        var uv = Find<MeshFilter>("Terrain").sharedMesh.uv;
+        float minX = fresh.Min(v => v.x), minY = fresh.Min(v => v.y), w = fresh.Max(v => v.x) - minX, h = fresh.Max(v => v.y) - minY;
+        Assert.All(Enumerable.Range(0, fresh.Length), i => Assert.True(Mathf.Abs(uv[i].x - (fresh[i].x - minX) / w) < 1e-4f && Mathf.Abs(uv[i].y - (fresh[i].y - minY) / h) < 1e-4f, "uv " + i));
+
+        // A solid grid of 131 points per side: 130 * 130 quads of four vertices, past 16-bit indices.
+        var big = new float[131, 131];
+        for (int i = 0; i < big.Length; i++) big[i / 131, i % 131] = 1f;
+        var bigMesh = new MarchingSquares2D5D(big).GenerateSmoothMesh(0.5f, 1f);
+        Assert.Equal(67600, bigMesh.vertices.Length);
+        Assert.Equal(67600 * 6 / 4, bigMesh.triangles.Length);
 
         terrain.ExcavateAt(new Vector2(0f, -0.5f), 1f, 0.6f);
         var grid = Grid;

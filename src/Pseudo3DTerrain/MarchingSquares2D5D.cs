@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Rendering;
 
 namespace Pseudo3DTerrain
 {
@@ -49,8 +50,11 @@ namespace Pseudo3DTerrain
                 }
             }
 
+            // Past 65535 vertices (a mostly solid grid of about 130 points per side) the default
+            // 16-bit indices cannot reach them all, so 32-bit indices are set before the vertices.
             Mesh mesh = new Mesh
             {
+                indexFormat = vertices.Count > 65535 ? IndexFormat.UInt32 : IndexFormat.UInt16,
                 vertices = vertices.ToArray(),
                 triangles = triangles.ToArray(),
                 uv = uvs.ToArray()
@@ -95,15 +99,17 @@ namespace Pseudo3DTerrain
             triangles.Add(baseIndex + 1);
             triangles.Add(baseIndex + 3);
 
-            // UVs span 0 to 1 across the grid; the fixed 0.1 corner step does not match one cell's
-            // share unless the grid has 11 points per side.
+            // UVs span 0 to 1 across the grid; each cell takes its share of one grid step, so
+            // neighbouring cells meet without overlap or gaps.
             float uvX = (float)x / (_densityGrid.GetLength(0) - 1);
             float uvY = (float)y / (_densityGrid.GetLength(1) - 1);
+            float uvStepX = 1f / (_densityGrid.GetLength(0) - 1);
+            float uvStepY = 1f / (_densityGrid.GetLength(1) - 1);
 
             uvs.Add(new Vector2(uvX, uvY));
-            uvs.Add(new Vector2(uvX, uvY + 0.1f));
-            uvs.Add(new Vector2(uvX + 0.1f, uvY));
-            uvs.Add(new Vector2(uvX + 0.1f, uvY + 0.1f));
+            uvs.Add(new Vector2(uvX, uvY + uvStepY));
+            uvs.Add(new Vector2(uvX + uvStepX, uvY));
+            uvs.Add(new Vector2(uvX + uvStepX, uvY + uvStepY));
         }
     }
 }

@@ -198,17 +198,16 @@ namespace Pseudo3DTerrain
                 }
             }
             
-            // 计算当前鼠标位置
-            Vector2? currentMousePos = GetMouseWorldPosition();
+            // 计算当前鼠标位置（与挖掘目标一样限制在最大距离内）
+            Vector2? currentMousePos = GetDigTargetPosition();
             
             // 检查鼠标是否还在目标上
             if (currentMousePos.HasValue)
             {
                 float distanceToTarget = Vector2.Distance(_currentDigTarget, currentMousePos.Value);
-                // The target is clamped to within _maxDigDistance of the player, so a mouse beyond
-                // reach is always farther than _targetSwitchDistance from it. With both at 1, a
-                // cursor 3 units away leaves the clamped target 2 units off, and no switch
-                // happens.
+                // Both points are clamped to within _maxDigDistance of the player, so a cursor
+                // beyond reach counts as over the target at the reach limit it points to. With
+                // both at 1, a cursor 3 units away stays on its clamped target and the dig goes on.
                 _isMouseOverTarget = distanceToTarget <= _targetSwitchDistance;
                 
                 // 如果鼠标不在当前目标上，尝试切换目标

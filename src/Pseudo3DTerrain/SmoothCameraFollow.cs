@@ -277,7 +277,9 @@ namespace Pseudo3DTerrain
                 return;
             }
 
-            Vector3 basePosition = playerTargetPos;
+            // From the player itself: playerTargetPos already holds the cursor lean, which is added
+            // once below.
+            Vector3 basePosition = _playerTransform.position;
 
             if (_isUsingFixedPositionX)
             {
@@ -288,7 +290,9 @@ namespace Pseudo3DTerrain
                 basePosition.y = _finalFixedPosition.y;
             }
 
-            Vector3 calculatedPosition = basePosition + cursorOffset;
+            // The rotated camera offset goes in before the lerps, which then start from last
+            // frame's target that already holds it; its z is replaced by the depth below.
+            Vector3 calculatedPosition = basePosition + cursorOffset + _cameraOffset;
 
             if (!_isUsingFixedPositionX)
             {
@@ -328,10 +332,6 @@ namespace Pseudo3DTerrain
             // With no fixed axis active the weight is zero, so z falls back to a full step toward
             // the computed depth instead of freezing at the previous value.
             _targetPosition.z = Mathf.Lerp(_prevTargetPosition.z, calculatedPosition.z, _fixedPositionWeight > 0 ? _fixedPositionWeight : 1f);
-
-            // The rotated camera offset is added after the lerps, so it is never scaled by the
-            // zone weight.
-            _targetPosition += _cameraOffset;
         }
 
         private Vector3 CalculateCursorOffset()
@@ -375,10 +375,10 @@ namespace Pseudo3DTerrain
 
         private Vector3 GetCursorWorldPosition()
         {
-            // A plane with normal +z at distance z; the cursor ray is intersected with it to find
-            // a world point.
-            Plane movementPlane = new Plane(Vector3.forward, _playerTransform.position.z);
-            Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+            // A plane with normal +z through the player's depth; the cursor ray is intersected with
+            // it to find a world point.
+            Plane movementPlane = new Plane(Vector3.forward, _playerTransform.position);
+            Ray ray = _mainCamera.ScreenPointToRay(Input.mousePosition);
 
             float distance;
             if (movementPlane.Raycast(ray, out distance))

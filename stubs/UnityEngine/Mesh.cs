@@ -1,6 +1,12 @@
-// Stand-in for the Unity engine: Mesh (vertex data, normals, bounds), MeshFilter, renderers, Material and ParticleSystem (state only, nothing is drawn).
+// Stand-in for the Unity engine: Mesh (vertex data, index format, normals, bounds), MeshFilter, renderers, Material and ParticleSystem (state only, nothing is drawn).
 using System;
 using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16, UInt32 }
+}
 
 namespace UnityEngine
 {
@@ -14,11 +20,22 @@ namespace UnityEngine
 
         public Mesh() { }
 
-        // Getters return copies, as Unity's do.
+        /// <summary>16-bit by default, as in Unity: such a mesh takes at most 65535 vertices.</summary>
+        public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
+
+        // Getters return copies, as Unity's do. Too many vertices for the index format are refused.
         public Vector3[] vertices
         {
             get => (Vector3[])_vertices.Clone();
-            set => _vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0];
+            set
+            {
+                if (value != null && value.Length > 65535 && indexFormat == IndexFormat.UInt16)
+                {
+                    Debug.LogError("Mesh.vertices is too large. A mesh may not have more than 65535 vertices.");
+                    return;
+                }
+                _vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0];
+            }
         }
 
         /// <summary>Indices must be in range and come in threes; assigning recalculates the bounds, as in Unity.</summary>
