@@ -357,18 +357,18 @@ namespace Pseudo3DTerrain
                 effectiveOffsetDistance = directionMagnitude * _offsetFactor;
             }
 
-            Vector2 normalizedDirection;
+            Vector2 offset;
             // Below 0.01 units the direction is unstable, so no lean is applied.
             if (directionMagnitude > 0.01f)
             {
-                normalizedDirection = offsetDirection.normalized * effectiveOffsetDistance;
+                offset = offsetDirection.normalized * effectiveOffsetDistance;
             }
             else
             {
-                normalizedDirection = Vector2.zero;
+                offset = Vector2.zero;
             }
 
-            _currentOffset = new Vector3(normalizedDirection.x, normalizedDirection.y, 0);
+            _currentOffset = new Vector3(offset.x, offset.y, 0);
 
             return _currentOffset;
         }

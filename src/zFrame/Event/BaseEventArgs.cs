@@ -21,10 +21,10 @@ namespace zFrame.Event
         /// The typed Config methods in subclasses set EventType but not Sender. Sender keeps
         /// whatever this method set until Dispose clears it.
         /// </summary>
-        public virtual void Config(System.Enum _t, GameObject _sender)
+        public virtual void Config(System.Enum eventType, GameObject sender)
         {
-            this.EventType = _t;
-            this.Sender = _sender;
+            this.EventType = eventType;
+            this.Sender = sender;
         }
 
         /// <summary>
