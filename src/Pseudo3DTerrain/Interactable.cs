@@ -185,8 +185,7 @@ namespace Pseudo3DTerrain
             // 更新已存在的UI提示文本
             if (_promptTextComponent != null)
             {
-                string textToUse = GetCurrentLanguagePromptText();
-                _promptTextComponent.text = textToUse;
+                _promptTextComponent.text = GetCurrentLanguagePromptText();
             }
         }
 

@@ -213,8 +213,7 @@ namespace Pseudo3DTerrain
             
             if (plane.Raycast(ray, out float distance))
             {
-                Vector3 newPosition = ray.GetPoint(distance);
-                transform.position = newPosition;
+                transform.position = ray.GetPoint(distance);
             }
         }
         

@@ -281,8 +281,7 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Engine.LogException(e); done = true; return; }
                 if (!more) { stack.RemoveAt(stack.Count - 1); continue; }
-                object y = top.Current;
-                switch (y)
+                switch (top.Current)
                 {
                     case IEnumerator nested: stack.Add(nested); continue;
                     case WaitForSeconds w: resumeAt = Time.time + w.seconds; waitingFor = w; return;
