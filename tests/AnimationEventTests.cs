@@ -7,7 +7,7 @@ using zFrame.Event;
 using static TestGame;
 
 /// <summary>
-/// Job 8 on MainScene's AnimatedSign (EventAnimationPlayer, and an AnimationEventTrigger that waves 1 s after
+/// Animation events on MainScene's AnimatedSign (EventAnimationPlayer, and an AnimationEventTrigger that waves 1 s after
 /// start) and CheeringMole (AnimationReceiver of "Cheer" and "Jump").
 /// </summary>
 public class AnimationEventTests

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 16: SmoothCameraFollow on MainScene's "Main Camera".</summary>
+/// <summary>SmoothCameraFollow on MainScene's "Main Camera".</summary>
 public class CameraTests
 {
     static Transform Cam => Find("Main Camera").transform;

@@ -7,7 +7,7 @@ using Xunit;
 using static TestGame;
 
 /// <summary>
-/// Job 11: digging with the held left mouse button, and the Terrain2D5D rules it rests on. The terrain's grid point
+/// Digging with the held left mouse button, and the Terrain2D5D rules it rests on. The terrain's grid point
 /// (20, 11) lies at world (0, -0.5), half a unit below the player's feet; its mesh vertex at local (0, 1.5).
 /// </summary>
 public class DiggingTests

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 14: the patrol enemy "Enemy" of MainScene (EnemyAI with AIHeadTrackAnimator).</summary>
+/// <summary>The patrol enemy "Enemy" of MainScene (EnemyAI with AIHeadTrackAnimator).</summary>
 public class EnemyTests
 {
     static Transform Enemy => Find("Enemy").transform;

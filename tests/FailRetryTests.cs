@@ -5,7 +5,7 @@ using Xunit;
 using zFrame.Event;
 using static TestGame;
 
-/// <summary>Job 5: failure and retry, with SmartFailRetryManager, FailRetryTutorialListener and the event bus they use.</summary>
+/// <summary>Failure and retry, with SmartFailRetryManager, FailRetryTutorialListener and the event bus they use.</summary>
 public class FailRetryTests
 {
     /// <summary>The ids of the tutorials started from now on.</summary>

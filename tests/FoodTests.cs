@@ -7,7 +7,7 @@ using Xunit;
 using static TestGame;
 
 /// <summary>
-/// Jobs 12 and 13: eating the food at (3, 0.5, 0) by holding E (InteractionManager on the player, or a
+/// Eating the food at (3, 0.5, 0) by holding E (InteractionManager on the player, or a
 /// PlayerInteractionManager), and the player's stamina with its slider.
 /// </summary>
 public class FoodTests

@@ -5,7 +5,7 @@ using Xunit;
 using zFrame.Event;
 using static TestGame;
 
-/// <summary>Jobs 3 (pause), 4 (HUD counters) and 6 (victory) in MainScene.</summary>
+/// <summary>Pause, HUD counters and victory in MainScene.</summary>
 public class GameFlowTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 15: the gold miner "GoldMiner" of MainScene (GoldMinerEnemyAI and its HookController).</summary>
+/// <summary>The gold miner "GoldMiner" of MainScene (GoldMinerEnemyAI and its HookController).</summary>
 public class GoldMinerTests
 {
     static GoldMinerEnemyAI Miner => Find<GoldMinerEnemyAI>("GoldMiner");

@@ -14,7 +14,7 @@ public class MenuAndLanguageTests
     /// <summary>The volumes of the sounds played since the given count.</summary>
     private static float[] VolumesSince(int count) => Host.SoundsPlayed.Skip(count).Select(s => s.volume).ToArray();
 
-    // ===== Job 1: main menu =====
+    // ===== Main menu =====
 
     [Fact]
     public void StartButtonLoadsTheLevelWithFreshCounters()
@@ -60,7 +60,7 @@ public class MenuAndLanguageTests
         Assert.True(Host.QuitRequested);
     }
 
-    // ===== Job 2: language =====
+    // ===== Language =====
 
     [Fact]
     public void SwitchIsSavedSentOnTheBusAndFollowedByEveryLabel()

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 17: the level's props (Rotator, MouseControlledRotation, the normals fixes) and the food's UIFollower prompt.</summary>
+/// <summary>The level's props (Rotator, MouseControlledRotation, the normals fixes) and the food's UIFollower prompt.</summary>
 public class PropTests
 {
     private static void Near(Vector3 expected, Vector3 actual) =>

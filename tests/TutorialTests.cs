@@ -4,7 +4,7 @@ using Xunit;
 using zFrame.Event;
 using static TestGame;
 
-/// <summary>Job 7: tutorials started on entering MainScene, by id, by GameStateManager.StartGame and by zones.</summary>
+/// <summary>Tutorials started on entering MainScene, by id, by GameStateManager.StartGame and by zones.</summary>
 public class TutorialTests
 {
     private static GameState State => GameStateManager.Instance.CurrentState;

@@ -10,7 +10,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Groups alpha and interaction for a UI subtree. Selectables below a group with
-    /// interactable false are not interactable; UIEvents.Reachable honours blocksRaycasts.
+    /// interactable false are not interactable.
     /// </summary>
     public sealed class CanvasGroup : Behaviour
     {
