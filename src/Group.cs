@@ -1,14 +1,14 @@
 /// <summary>
 /// A key with what it groups, e.g. a vertex position and the indexed vertices at it (the normals fixes).
 /// </summary>
-public class Group<TKey, TIndex>
+public class Group<TKey, TItems>
 {
     public TKey Key { get; }
-    public TIndex Index { get; }
+    public TItems Items { get; }
 
-    public Group(TKey key, TIndex index)
+    public Group(TKey key, TItems items)
     {
         Key = key;
-        Index = index;
+        Items = items;
     }
 }

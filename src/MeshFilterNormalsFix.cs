@@ -25,10 +25,10 @@ public class MeshFilterNormalsFix : MonoBehaviour
         {
             Vector3 sum = Vector3.zero;
 
-            int[] indexArray = new int[overlapVertices[i].Index.Count];
+            int[] indexArray = new int[overlapVertices[i].Items.Count];
             for (int j = 0; j < indexArray.Length; j++)
             {
-                indexArray[j] = overlapVertices[i].Index[j].Index;
+                indexArray[j] = overlapVertices[i].Items[j].Index;
                 sum += mesh.normals[indexArray[j]];
             }
 
